@@ -151,7 +151,10 @@ namespace CardFileFormat
 
             string directory = Path.GetDirectoryName(FileName);
             string newFullName = Path.Combine(directory, newName);
-            File.Move(FileName, newFullName);
+            if (File.Exists(FileName))
+            {
+                File.Move(FileName, newFullName);
+            }
 
             FileName = newFullName;
         }

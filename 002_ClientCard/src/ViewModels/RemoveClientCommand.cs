@@ -46,6 +46,10 @@ namespace ClientCard.ViewModels
             {
                 ClientRemove(this, new ClientRemoveEventArgs(toRemove));
             }
+            if (CanExecuteChanged != null)
+            {
+                CanExecuteChanged(this, EventArgs.Empty);
+            }
         }
 
         /// <summary>
