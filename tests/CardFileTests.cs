@@ -23,6 +23,8 @@ namespace ClientCard.Tests
             CardFile card = files.LoadSeed();
             CardFiles.Fill(card.Clients[0]);
             card.Clients[1].Phone = "123-45-67";
+            var edited = new DateTime(2026, 12, 14, 11, 5, 0);
+            card.Clients[0].UpdateTimestamp = edited;
 
             card.Save();
 
@@ -32,6 +34,7 @@ namespace ClientCard.Tests
             loaded.Load();
             Assert.Equal(new[] { "A", "B" }, loaded.Clients.Select(c => c.Code));
             Assert.True(loaded.Clients[0].IsFilled);
+            Assert.Equal(edited, loaded.Clients[0].UpdateTimestamp);
             Assert.Equal(new List<int> { 3 }, loaded.Clients[0].CategoryIds);
             Assert.Equal(CardFileFormat.Gender.Female, loaded.Clients[0].Gender);
             Assert.False(loaded.Clients[1].IsFilled);
@@ -55,6 +58,27 @@ namespace ClientCard.Tests
             loaded.Load();
             Assert.Equal(new[] { "A", "B" }, loaded.Clients.Select(c => c.Code));
             Assert.All(loaded.Clients, c => Assert.True(c.IsFilled));
+        }
+
+        [Fact]
+        public void FilledFileOfMoreThan255ClientsSavesEncryptedAndLoadsBack()
+        {
+            CardFile card = files.LoadSeed();
+            while (card.Clients.Count < 300)
+            {
+                card.Clients.Add(new Client { Code = "C" + card.Clients.Count });
+            }
+            foreach (Client client in card.Clients)
+            {
+                CardFiles.Fill(client);
+            }
+
+            card.Save();
+
+            Assert.Equal(new[] { "14_12_26_10_30_(300)#north.eclients" }, files.Names());
+            var loaded = new CardFile(card.FileName);
+            loaded.Load();
+            Assert.Equal(card.Clients.Select(c => c.Code), loaded.Clients.Select(c => c.Code));
         }
 
         [Fact]

@@ -91,9 +91,11 @@ namespace CardFileFormat
                     }
                     else
                     {
-                        Encrypter encrypter = new Encrypter(KeyString);
-                        Stream decryptStream = encrypter.GetDecryptionStream(readStream);
-                        Clients = serializer.Deserialize(decryptStream) as ObservableCollection<Client>;
+                        using (Encrypter encrypter = new Encrypter(KeyString))
+                        using (Stream decryptStream = encrypter.GetDecryptionStream(readStream))
+                        {
+                            Clients = serializer.Deserialize(decryptStream) as ObservableCollection<Client>;
+                        }
                     }
                 }
                 catch
@@ -115,10 +117,12 @@ namespace CardFileFormat
                 }
                 else
                 {
-                    Encrypter encrypter = new Encrypter(KeyString);
-                    CryptoStream encryptStream = encrypter.GetEncryptionStream(writeStream);
-                    serializer.Serialize(encryptStream, Clients);
-                    encryptStream.FlushFinalBlock();
+                    using (Encrypter encrypter = new Encrypter(KeyString))
+                    using (CryptoStream encryptStream = encrypter.GetEncryptionStream(writeStream))
+                    {
+                        serializer.Serialize(encryptStream, Clients);
+                        encryptStream.FlushFinalBlock();
+                    }
                 }
             }
         }
@@ -367,10 +371,10 @@ namespace CardFileFormat
 
         private void NotifyOfChange(string name)
         {
-            UpdateTimestamp = DateTime.Now;
-
+            // Без слушателей (при загрузке из файла) сохранённое время изменения не затирается
             if (PropertyChanged != null)
             {
+                UpdateTimestamp = DateTime.Now;
                 PropertyChanged(this, new PropertyChangedEventArgs(name));
             }
         }
@@ -406,7 +410,7 @@ namespace CardFileFormat
         Female
     } 
 
-    class Encrypter
+    class Encrypter : IDisposable
     {
         SymmetricAlgorithm cryptoProvider;
 
@@ -436,7 +440,7 @@ namespace CardFileFormat
             }
 
             string[] keyParts = keyString.Split('_');
-            byte origByte = byte.Parse(keyParts[5].Trim('(', ')'));
+            byte origByte = (byte)int.Parse(keyParts[5].Trim('(', ')'));
 
             var keyBytes = new byte[32];
             keyBytes[0] = (byte)(origByte ^ specByte);
@@ -462,6 +466,11 @@ namespace CardFileFormat
         public Encrypter(string keyString)
         {
             CreateProvider(keyString);
+        }
+
+        public void Dispose()
+        {
+            cryptoProvider.Dispose();
         }
     }
 }

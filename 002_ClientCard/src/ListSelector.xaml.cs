@@ -91,7 +91,8 @@ namespace ClientCard
             var li = ItemsList.SelectedValue as ListItem;
             if (li != null)
             {
-                selectedFromList = true;
+                // TextChanged не возникнет, если текст уже совпадает с выбранным
+                selectedFromList = SearchBox.Text != li.Name;
                 SearchBox.Text = li.Name;
                 SearchBox.Focus();
                 SearchBox.SelectAll();

@@ -210,7 +210,7 @@ namespace ClientCard.Utils
                         continue;
                     }
                     // При открытии файла на запись очищаем его
-                    using (FileStream outFile = new FileStream(fullPath, FileMode.Truncate))
+                    using (FileStream outFile = new FileStream(fullPath, FileMode.Create))
                     {
                         int size = (int)info.Item2;
                         byte[] packet = reader.ReadBytes(size);
