@@ -40,7 +40,7 @@ namespace ClientCard
             fd.CheckPathExists = true;
             fd.Title = "Открытие файла карт клиентов";
             fd.Filter = string.Format("Файлы карт|*{0};*{1}",
-                ".clients", ".eclients");
+                CardFile.TextExtension, CardFile.EncryptedExtension);
             fd.ShowDialog();
             return fd.FileName;
         }
