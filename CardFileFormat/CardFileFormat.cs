@@ -70,8 +70,7 @@ namespace CardFileFormat
             get
             {
                 string fileNameOnly = Path.GetFileNameWithoutExtension(FileName);
-                string result = fileNameOnly.Substring(0, fileNameOnly.IndexOf(')') + 1);
-                return result;
+                return fileNameOnly.Substring(0, fileNameOnly.IndexOf(')') + 1);
             }
         }
 
@@ -417,17 +416,13 @@ namespace CardFileFormat
         public CryptoStream GetEncryptionStream(Stream baseStream)
         {
             ICryptoTransform transform = cryptoProvider.CreateEncryptor();
-            var result = new CryptoStream(baseStream, transform, CryptoStreamMode.Write);
-
-            return result;
+            return new CryptoStream(baseStream, transform, CryptoStreamMode.Write);
         }
 
         public Stream GetDecryptionStream(Stream encryptedStream)
         {
             ICryptoTransform transform = cryptoProvider.CreateDecryptor();
-            var result = new CryptoStream(encryptedStream, transform, CryptoStreamMode.Read);
-
-            return result;
+            return new CryptoStream(encryptedStream, transform, CryptoStreamMode.Read);
         }
 
         private void CreateProvider(string keyString)

@@ -226,8 +226,7 @@ namespace ClientCard.Utils
         /// <returns>Адрес программного обновления</returns>
         public string GetAppUpdateUrl()
         {
-            string link = string.Format("{0}/{1}?token={2}", updateHost, DownloadAppAction, GetToken());
-            return link;
+            return string.Format("{0}/{1}?token={2}", updateHost, DownloadAppAction, GetToken());
         }
 
         // Проверяет, имеется ли обновление программы или данных
