@@ -88,9 +88,9 @@ namespace ClientCard.Utils
         {
             bool fixedItem;
             XDocument doc = XDocument.Parse(provider.Document.OuterXml);
-            XElement schoolsList = doc.Descendants(XName.Get(rootNode)).ToArray()[0];
-            bool allSortable = schoolsList.Attribute(XName.Get("Fixed")) == null;
-            IEnumerable<ListItem> items = schoolsList.Elements()
+            XElement rootElement = doc.Descendants(XName.Get(rootNode)).ToArray()[0];
+            bool allSortable = rootElement.Attribute(XName.Get("Fixed")) == null;
+            IEnumerable<ListItem> items = rootElement.Elements()
                 .Select<XElement, ListItem>(el => new ListItem(
                     int.Parse(el.Attribute(XName.Get("Id")).Value),
                     el.Value)
