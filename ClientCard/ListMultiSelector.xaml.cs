@@ -36,7 +36,7 @@ namespace ClientCard
             public event PropertyChangedEventHandler PropertyChanged;
         }
 
-        private IList<SelectableItem> List;
+        private IList<SelectableItem> items;
 
         /// <summary>
         /// Выбранные пользователем значения
@@ -50,7 +50,7 @@ namespace ClientCard
         /// <param name="selected">Предварительно выбранные элементы</param>
         public ListMultiSelector(IList<ListItem> itemsToSelect, IList<int> selected)
         {
-            List = itemsToSelect.Select(
+            items = itemsToSelect.Select(
                 it => new SelectableItem()
                 {
                     Id = it.Id,
@@ -67,7 +67,7 @@ namespace ClientCard
         /// <param name="e">Арументы события</param>
         public void Window_Loaded(object sender, RoutedEventArgs e)
         {
-            DataContext = List;
+            DataContext = items;
             CheckBox_Checked(this, null);
         }
 
@@ -78,7 +78,7 @@ namespace ClientCard
         /// <param name="e">Арументы события</param>
         private void CheckBox_Checked(object sender, RoutedEventArgs e)
         {
-            SelectButton.IsEnabled = List.Any(it => it.Selected);
+            SelectButton.IsEnabled = items.Any(it => it.Selected);
         }
 
         /// <summary>
@@ -88,7 +88,7 @@ namespace ClientCard
         /// <param name="e">Арументы события</param>
         public void SelectButton_Click(object sender, RoutedEventArgs e)
         {
-            SelectedValues = List.Where(it => it.Selected).Select(it => it.Id).ToList();
+            SelectedValues = items.Where(it => it.Selected).Select(it => it.Id).ToList();
             DialogResult = true;
             Close();
         }

@@ -12,7 +12,7 @@ namespace ClientCard
     public partial class ListSelector
     {
         private bool selectedFromList;
-        private IList<ListItem> List;
+        private IList<ListItem> items;
 
         /// <summary>
         /// Выбранное пользователем значение
@@ -26,7 +26,7 @@ namespace ClientCard
         public ListSelector(IList<ListItem> itemsToSelect)
         {
             InitializeComponent();
-            List = itemsToSelect;
+            items = itemsToSelect;
         }
 
         /// <summary>
@@ -36,7 +36,7 @@ namespace ClientCard
         /// <param name="e">Арументы события</param>
         public void Window_Loaded(object sender, RoutedEventArgs e)
         {
-            DataContext = List;
+            DataContext = items;
             SearchBox.Focus();
         }
 
@@ -53,11 +53,11 @@ namespace ClientCard
                 string query = SearchBox.Text.Trim().ToLower();
                 if (query.Length > 0)
                 {
-                    DataContext = List.Where(it => it.Name.ToLower().Contains(query)).ToList();
+                    DataContext = items.Where(it => it.Name.ToLower().Contains(query)).ToList();
                 }
                 else
                 {
-                    DataContext = List;
+                    DataContext = items;
                 }
             }
             else
